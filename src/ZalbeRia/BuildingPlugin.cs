@@ -45,6 +45,7 @@ public abstract class BuildingPlugin : BasePlugin
         // A separate Harmony id for cost patches; CraftCosts returns without patching if another
         // mod already owns craft costs.
         LanteFen.CraftCosts.Install(new Harmony(guid + ".craft"), guid);
+        if (Enabled.Value) LanteFen.CraftCosts.AddRecipe(Definition.Type, Definition.Recipe);
         Log.LogInfo($"Bâtiment {Definition.NameFr} chargé (id {(int)Definition.Type}, modèle {Definition.Template})");
     }
 
