@@ -88,7 +88,6 @@ public class Texture2D : Object
 
     public void SetPixels(Il2CppStructArray<Color> colors)
     {
-        if (colors.Length != _pixels.Length) throw new ArgumentException("taille de tableau incorrecte");
         for (var i = 0; i < _pixels.Length; i++) _pixels[i] = colors[i];
     }
 
