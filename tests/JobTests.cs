@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using BepInEx;
-using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
 using HarmonyLib;
 using LanteFen;
@@ -25,6 +24,7 @@ public class JobTests : ProcessTest
         IL2CPPChainloader.Instance = new IL2CPPChainloader();
         IL2CPPChainloader.Instance.LoadPlugins(typeof(TestBuilding).Assembly);
 
+        Assert.Equal(["test.coffre"], Il2CppUtil.Plugins().Select(p => p.Metadata.GUID));
         Assert.True(BuildingPlugin.Enabled.Value);
         Assert.Equal("building_300.json", BuildingStore.Name);
         Assert.Equal(Path.Combine(Temp, "ZalbeRia", "300.json"), BuildingStore.OldPath);
@@ -196,9 +196,5 @@ public class JobTests : ProcessTest
         Assert.True(Il2CppUtil.IsPlayer(new Player()));
         Assert.Equal("test.coffre", Il2CppUtil.Guid(new TestBuilding()));
         Assert.Empty(Il2CppUtil.Plugins());
-
-        IL2CPPChainloader.Instance = new IL2CPPChainloader();
-        IL2CPPChainloader.Instance.LoadPlugins(typeof(TestBuilding).Assembly);
-        Assert.Equal(["test.coffre"], Il2CppUtil.Plugins().Select(p => p.Metadata.GUID));
     }
 }
