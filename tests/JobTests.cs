@@ -104,11 +104,19 @@ public class JobTests : ProcessTest
     [Fact]
     public void AddRecipeReplacesATypesRecipe()
     {
-        CraftCosts.AddRecipe((BuildType)7, ((ResourceType)1, 4));
+        var discount = 0.5f;
+        CraftCosts.Install(new Harmony("test.craft"), "test");
+        CraftCosts.RegisterDiscount("d", () => discount);
+        CraftCosts.AddRecipe((BuildType)7, ((ResourceType)1, 4), ((ResourceType)5, 8));
+        CraftCosts.Sync();
         CraftCosts.AddRecipe((BuildType)7, ((ResourceType)2, 6), ((ResourceType)3, 1));
 
+        CraftCosts.Sync();
         var recipe = CraftMenu._craftingCosts[(BuildType)7];
-        Assert.Equal([(2, 6), (3, 1)], recipe.Select(c => ((int)c.resourceType, c.quantity)));
+        Assert.Equal([(2, 3), (3, 1)], recipe.Select(c => ((int)c.resourceType, c.quantity)));
+        discount = 0f;
+        CraftCosts.Sync();
+        Assert.Equal([6, 1], Quantities(7));
     }
 
     [Fact]

@@ -124,7 +124,8 @@ internal static class CraftCosts
         var list = new Il2CppSystem.Collections.Generic.List<Build.ResourceTypeQuantity>();
         foreach (var (resource, quantity) in ingredients)
             list.Add(new Build.ResourceTypeQuantity { resourceType = resource, quantity = quantity });
-        // Replaces any existing recipe for the type.
+        // Replaces any existing recipe for the type; its originals are taken again at the next sync.
         costs[type] = list;
+        Originals.Remove((int)type);
     }
 }
