@@ -55,11 +55,10 @@ internal static class BuildingSprites
             {
                 // Distance to the nearest edge: 0 on the outer ring, 15 at the centre.
                 var border = Math.Min(Math.Min(x, y), Math.Min(31 - x, 31 - y));
-                var corner = (x < 4 || x > 27) && (y < 4 || y > 27) && border < 2
-                    || border < 2;
+                var transparent = border < 2;
                 // Outer 2 pixels transparent, next 2 dark, then a light cross on rows and columns
                 // 15 to 17.
-                pixels[x + y * 32] = corner ? Color.clear
+                pixels[x + y * 32] = transparent ? Color.clear
                     : border < 4 ? dark
                     : Math.Abs(y - 16) < 2 || Math.Abs(x - 16) < 2 ? light
                     : color;
