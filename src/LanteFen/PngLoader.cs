@@ -34,7 +34,7 @@ internal static class PngLoader
             }
         }
         // Point filtering and clamping keep pixel art sharp with no bleeding at the edges.
-        var texture = new Texture2D(w, h, UnityEngine.TextureFormat.RGBA32, false) { filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp };
+        var texture = new Texture2D(w, h, TextureFormat.RGBA32, false) { filterMode = FilterMode.Point, wrapMode = TextureWrapMode.Clamp };
         texture.SetPixels(new Il2CppStructArray<Color>(colors));
         texture.Apply();
         return texture;

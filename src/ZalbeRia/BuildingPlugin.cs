@@ -44,8 +44,8 @@ public abstract class BuildingPlugin : BasePlugin
         new Harmony(guid).PatchAll(GetType().Assembly);
         // A separate Harmony id for cost patches; CraftCosts returns without patching if another
         // mod already owns craft costs.
-        LanteFen.CraftCosts.Install(new Harmony(guid + ".craft"), guid);
-        if (Enabled.Value) LanteFen.CraftCosts.AddRecipe(Definition.Type, Definition.Recipe);
+        CraftCosts.Install(new Harmony(guid + ".craft"), guid);
+        if (Enabled.Value) CraftCosts.AddRecipe(Definition.Type, Definition.Recipe);
         Log.LogInfo($"Bâtiment {Definition.NameFr} chargé (id {(int)Definition.Type}, modèle {Definition.Template})");
     }
 

@@ -46,7 +46,7 @@ internal static class BuildingSprites
     /// <summary>Icône générée : cadre sombre, croix claire, teinte du bâtiment au centre.</summary>
     private static Sprite Generated(Color color)
     {
-        var texture = new Texture2D(32, 32, UnityEngine.TextureFormat.RGBA32, false) { filterMode = FilterMode.Point };
+        var texture = new Texture2D(32, 32, TextureFormat.RGBA32, false) { filterMode = FilterMode.Point };
         var pixels = new Color[32 * 32];
         var dark = Color.Lerp(color, Color.black, 0.55f);
         var light = Color.Lerp(color, Color.white, 0.45f);
