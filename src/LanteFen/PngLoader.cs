@@ -120,7 +120,7 @@ internal static class PngLoader
             }
         }
 
-        var un = new byte[stride * height];
+        var unfiltered = new byte[stride * height];
         for (var row = 0; row < height; row++)
         {
             var filter = raw[row * (stride + 1)];
@@ -132,9 +132,9 @@ internal static class PngLoader
             {
                 // Neighbours are bpp bytes back, the same channel of the previous pixel, and 0
                 // before the first.
-                var left = i >= bpp ? un[dst + i - bpp] : 0;
-                var up = row > 0 ? un[prev + i] : 0;
-                var upLeft = row > 0 && i >= bpp ? un[prev + i - bpp] : 0;
+                var left = i >= bpp ? unfiltered[dst + i - bpp] : 0;
+                var up = row > 0 ? unfiltered[prev + i] : 0;
+                var upLeft = row > 0 && i >= bpp ? unfiltered[prev + i - bpp] : 0;
                 int add;
                 switch (filter)
                 {
@@ -146,26 +146,26 @@ internal static class PngLoader
                     default: throw new InvalidDataException($"filtre PNG {filter}");
                 }
                 // The byte cast wraps the sum modulo 256, as PNG filters require.
-                un[dst + i] = (byte)(raw[src + i] + add);
+                unfiltered[dst + i] = (byte)(raw[src + i] + add);
             }
         }
 
         // Colour type 6 is already RGBA, so the unfiltered buffer is returned as is.
-        if (colorType == 6) return un;
+        if (colorType == 6) return unfiltered;
         var rgba = new byte[width * height * 4];
         for (int p = 0, s = 0, d = 0; p < width * height; p++, s += bpp, d += 4)
             switch (colorType)
             {
                 case 0:
-                    rgba[d] = rgba[d + 1] = rgba[d + 2] = un[s];
+                    rgba[d] = rgba[d + 1] = rgba[d + 2] = unfiltered[s];
                     rgba[d + 3] = 255;
                     break;
                 case 2:
-                    rgba[d] = un[s]; rgba[d + 1] = un[s + 1]; rgba[d + 2] = un[s + 2];
+                    rgba[d] = unfiltered[s]; rgba[d + 1] = unfiltered[s + 1]; rgba[d + 2] = unfiltered[s + 2];
                     rgba[d + 3] = 255;
                     break;
                 case 3:
-                    var entry = un[s];
+                    var entry = unfiltered[s];
                     // Each palette entry is three bytes; an index past the palette is rejected.
                     if (entry * 3 + 2 >= palette.Length) throw new InvalidDataException("couleur hors palette");
                     rgba[d] = palette[entry * 3]; rgba[d + 1] = palette[entry * 3 + 1]; rgba[d + 2] = palette[entry * 3 + 2];
@@ -173,8 +173,8 @@ internal static class PngLoader
                     rgba[d + 3] = transparency != null && entry < transparency.Length ? transparency[entry] : (byte)255;
                     break;
                 case 4:
-                    rgba[d] = rgba[d + 1] = rgba[d + 2] = un[s];
-                    rgba[d + 3] = un[s + 1];
+                    rgba[d] = rgba[d + 1] = rgba[d + 2] = unfiltered[s];
+                    rgba[d + 3] = unfiltered[s + 1];
                     break;
             }
         return rgba;
